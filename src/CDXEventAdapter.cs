@@ -65,6 +65,8 @@ namespace OCFResultAdapter
                 { "hpx_hposcheck", () => { return new HpOSCAdapter(_logger); } },
                 { "hpaudiocheck", () => { return new HpACAdapter(_logger); } },
                 { "hpx_hpaudiocheck", () => { return new HpACAdapter(_logger); } },
+                { "hpbatterycheck", () => { return new HpBCAdapter(_logger); } },
+                { "hpx_hpbatterycheck", () => { return new HpBCAdapter(_logger); } },
             };
         }
 
