@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using OCFResultAdapter.Adapters;
 using OCFResultAdapter.Interfaces;
-using Serilog;
 using Xunit;
 using static OCFResultAdapter.Tests.ReportTests;
 
@@ -10,8 +9,6 @@ namespace OCFResultAdapter.Tests
 {
     public class AdapterTests
     {
-        private static readonly ILogger Logger = new LoggerConfiguration().CreateLogger();
-
         private static string[] Events(IOcfCdxAdapter adapter, string query)
         {
             return adapter.ConverttoWinEvent(Parse("hpx://report?ver=1.0&time=1&" + query))

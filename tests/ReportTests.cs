@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using OCFResultAdapter;
 using Serilog;
 using Xunit;
 
@@ -10,9 +9,11 @@ namespace OCFResultAdapter.Tests
 {
     public class ReportTests
     {
+        internal static readonly ILogger Logger = new LoggerConfiguration().CreateLogger();
+
         internal static IISReport Parse(string report)
         {
-            var parsed = new IISReport(new LoggerConfiguration().CreateLogger());
+            var parsed = new IISReport(Logger);
             Assert.True(parsed.TryParse(report));
             return parsed;
         }
@@ -50,7 +51,7 @@ namespace OCFResultAdapter.Tests
         [Fact]
         public void TryParseFailsOnARepeatedName()
         {
-            var report = new IISReport(new LoggerConfiguration().CreateLogger());
+            var report = new IISReport(Logger);
 
             Assert.False(report.TryParse("hpx://report?app=HPOSCheck&App=HPAudioCheck"));
             Assert.Equal(string.Empty, report.Serialize());
@@ -61,13 +62,14 @@ namespace OCFResultAdapter.Tests
         {
             var session = Guid.NewGuid();
             var report = Parse($"hpx://report?app=HPOSCheck&ver=2.1&time=90&sessionid={session}");
-            var lines = new WinEvent135(report, "208024100", "vendor", "Pass", new LoggerConfiguration().CreateLogger())
-                .SerializePayload().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-            var fields = lines.ToDictionary(l => l.Split(new[] { " = " }, 2, StringSplitOptions.None)[0], l => l.Split(new[] { " = " }, 2, StringSplitOptions.None)[1]);
+            var pairs = new WinEvent135(report, "208024100", "vendor", "Pass", Logger)
+                .SerializePayload().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(l => l.Split(new[] { " = " }, 2, StringSplitOptions.None)).ToArray();
+            var fields = pairs.ToDictionary(f => f[0], f => f[1]);
 
             Assert.Equal(new[] { "Command", "Application", "Version", "PackageVersion", "SessionID", "Family", "Vendor",
                 "Taskname", "TaskID", "TaskVersion", "UniversalStartTime", "UniversalStopTime", "Result", "PassID",
-                "FailureID", "ErrorCode", "VendorCode", "ReturnCode" }, fields.Keys);
+                "FailureID", "ErrorCode", "VendorCode", "ReturnCode" }, pairs.Select(f => f[0]));
             Assert.Equal("HPOSCheck.exe", fields["Application"]);
             Assert.Equal("2.1-" + typeof(WinEvent135).Assembly.GetName().Version, fields["PackageVersion"]);
             Assert.Equal(session.ToString(), fields["SessionID"]);
