@@ -83,21 +83,18 @@ namespace OCFResultAdapter
 
             try
             {
-                // The whole string is decoded before it is split, so an encoded '&' or '=' inside
-                // a value becomes a separator. Example: "a=1%262" decodes to "a=1&2", which yields
-                // only the pair a=1.
-                var urlDecoded = HttpUtility.UrlDecode(serializedIIS);
-
+                // Each name and value is decoded after the split, so an encoded '&' or '=' stays
+                // inside its value. Example: "a=1%262" yields the pair a=1&2.
                 // Only the text after the last '?' is read. Parameter names are lower-cased but
                 // values are kept as given. A repeated name makes ToDictionary throw, and the
                 // whole parse then fails. A value containing '=' keeps only its text before the
                 // second '='.
-                InputDictionary = urlDecoded.Split('?')
+                InputDictionary = serializedIIS.Split('?')
                     .Last()
                     .Split('&')
                     .Where(x => x.Contains('=')) // Remove junk
                     .Select(x => x.Split('=')) // parse into {param, value}
-                    .ToDictionary(x => x[0].ToLower(), x => x[1]); // Create param-value pair dictionary
+                    .ToDictionary(x => HttpUtility.UrlDecode(x[0]).ToLower(), x => HttpUtility.UrlDecode(x[1])); // Create param-value pair dictionary
 
                 // Populate other parameters into the IISReport object.
                 if (InputDictionary.ContainsKey("app")) app = InputDictionary["app"];

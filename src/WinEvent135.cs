@@ -137,7 +137,7 @@ namespace OCFResultAdapter
             {
                 // Writing with the "HPDiagnostics" source needs that source registered with the
                 // event log; when it is not, the write throws and the method returns false.
-                var logEntry = new EventLog("Application") { Source = "HPDiagnostics" };
+                using var logEntry = new EventLog("Application") { Source = "HPDiagnostics" };
                 // Every entry uses event id 135 and category 1 at Information level, regardless of
                 // whether the result passed or failed.
                 logEntry.WriteEntry(SerializePayload(),

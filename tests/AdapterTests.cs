@@ -19,9 +19,9 @@ namespace OCFResultAdapter.Tests
         public void NetworkCheckMapsHexCodesAndReferencesIntoP()
         {
             var guid = Guid.NewGuid().ToString();
-            var query = $"app=HPNetworkCheck&d=a:64;b:3E8;c:{guid.Substring(0, 12)}&p=x:{guid}";
+            var query = $"app=HPNetworkCheck&d=a:64;b:3E8;c:{guid.Substring(0, 12)};e:258&p=x:{guid}";
 
-            Assert.Equal(new[] { "Fail 708012100", "Fail", $"Fail 708012999 {guid}_WNDF" }, Events(new HpNCAdapter(Logger), query));
+            Assert.Equal(new[] { "Fail 708012100", "Fail", $"Fail 708012999 {guid}_WNDF", "Fail 708012159" }, Events(new HpNCAdapter(Logger), query));
         }
 
         [Fact]
@@ -50,8 +50,8 @@ namespace OCFResultAdapter.Tests
         [Fact]
         public void AudioCheckMapsPairsAndFallsBackForUnmappedTests()
         {
-            Assert.Equal(new[] { "Pass 202001100", "Fail 802001103", "Pass 201000000" },
-                Events(new HpACAdapter(Logger), "app=HPAudioCheck&p=p0:1;p1:0;p9:1"));
+            Assert.Equal(new[] { "Pass 202001100", "Fail 802001103", "Pass 201000000", "Pass 202001126" },
+                Events(new HpACAdapter(Logger), "app=HPAudioCheck&p=p0:1;p1:0;p9:1;p19:1"));
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace OCFResultAdapter.Adapters
             { "p18:0", "802001125" },
             { "p18:1", "202001124" },
             { "p19:0", "802001127" },
-            { "p19:1", "208001126" },
+            { "p19:1", "202001126" },
         };
 
         public HpACAdapter()

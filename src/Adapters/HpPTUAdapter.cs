@@ -15,8 +15,8 @@ namespace OCFResultAdapter.Adapters
         private const string HPPTU_NOT_MAPPED_CODE = "201000000";
         private readonly ILogger _logger;
         /// <summary>
-        /// Holds the raw "pN:v" item; the lookup in GetCdxReturnCode is case-sensitive, so "P1:0"
-        /// falls back to HPPTU_NOT_MAPPED_CODE.
+        /// Holds the "pN:v" item in lower case, so "P1:0" is looked up as "p1:0" in
+        /// GetCdxReturnCode.
         /// </summary>
         private string _code = "";
         private string _p6code = "";
@@ -152,10 +152,10 @@ namespace OCFResultAdapter.Adapters
                     foreach (var p in pdictionary)
                     {
                         _logger.Debug("Dictionary of P values {PDictionary}", pdictionary);
-                        // The item is kept whole in _code before the loop body runs, because
-                        // GetCdxReturnCode reads it from that field rather than taking a
-                        // parameter.
-                        _code = p;
+                        // The item is kept whole, lower-cased like the name checks below, in _code
+                        // before the loop body runs, because GetCdxReturnCode reads it from that
+                        // field rather than taking a parameter.
+                        _code = p.ToLower();
                         string[] outVals = p.Split(':');
                         // p0 and p5 never produce an event.
                         if (!outVals[0].ToLower().Equals("p5") && !outVals[0].ToLower().Equals("p0"))
