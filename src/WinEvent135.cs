@@ -53,7 +53,7 @@ namespace OCFResultAdapter
         /// The task name, task id and task version are never set here, so they stay empty or
         /// Guid.Empty in every payload.
         /// </summary>
-        public WinEvent135(string command, string application, Version version, Guid sessionId, string returnCode, string vendorCode, DateTime universalStartTime, DateTime univeralStopTime, string result, ILogger logger)
+        public WinEvent135(string command, string application, Version version, Guid sessionId, string returnCode, string vendorCode, DateTime universalStartTime, DateTime universalStopTime, string result, ILogger logger)
         {
             _command = command;
             _application = application;
@@ -62,7 +62,7 @@ namespace OCFResultAdapter
             _returnCode = returnCode;
             _vendorCode = vendorCode;
             _universalStartTime = universalStartTime;
-            _universalStopTime = univeralStopTime;
+            _universalStopTime = universalStopTime;
             _result = result;
             _logger = logger;
         }

@@ -63,23 +63,23 @@ namespace OCFResultAdapter.Adapters
 
         public HpACAdapter()
         {
-            var LogFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IXVEVO", "OCFResultAdapter", "Logs", "HpACAdapter.log");
+            var logFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IXVEVO", "OCFResultAdapter", "Logs", "HpACAdapter.log");
             // Replaces the process-wide static logger, so creating this adapter also redirects any
             // other code that logs through Log.Logger.
             Log.Logger = new LoggerConfiguration()
                 .WriteTo.Console(restrictedToMinimumLevel: LogEventLevel.Information)
-                .WriteTo.File(LogFilePath, restrictedToMinimumLevel: LogEventLevel.Debug, rollingInterval: RollingInterval.Day)
+                .WriteTo.File(logFilePath, restrictedToMinimumLevel: LogEventLevel.Debug, rollingInterval: RollingInterval.Day)
                 .MinimumLevel.Debug()
                 .CreateLogger();
             _logger = Log.Logger;
             _logger.Information("HpACAdapter created");
         }
 
-        public HpACAdapter(ILogger Logger) { _logger = Logger; }
+        public HpACAdapter(ILogger logger) { _logger = logger; }
 
         public IList<WinEvent135> ConverttoWinEvent(IISReport report)
         {
-            IList<WinEvent135> writelistEV = new List<WinEvent135>();
+            IList<WinEvent135> events = new List<WinEvent135>();
             try
             {
                 // Reports from any other app yield an empty list rather than an error.
@@ -92,13 +92,13 @@ namespace OCFResultAdapter.Adapters
                         foreach (string kp in pList)
                         {
                             _code = kp;
-                            string[] s = kp.Split(':');
+                            string[] parts = kp.Split(':');
                             // Any outcome other than "0" counts as a pass, so "p3:2" is reported
                             // as a pass while it maps to the fallback code.
-                            bool result = s[1].Equals("0") ? false : true;
-                            // A pair with no colon throws on s[1] and ends the loop, so the caller
-                            // gets only the events built before it.
-                            writelistEV.Add(new WinEvent135(report, GetCdxReturnCode(), string.Empty, result ? "Pass" : "Fail", _logger));
+                            bool result = parts[1].Equals("0") ? false : true;
+                            // A pair with no colon throws on parts[1] and ends the loop, so the
+                            // caller gets only the events built before it.
+                            events.Add(new WinEvent135(report, GetCdxReturnCode(), string.Empty, result ? "Pass" : "Fail", _logger));
                         }
                     }
                 }
@@ -106,9 +106,9 @@ namespace OCFResultAdapter.Adapters
             catch (Exception)
             {
                 _logger.Error("Malformed P value string in IISReport: {PValue}", report.P);
-                return writelistEV; ;
+                return events; ;
             }
-            return writelistEV;
+            return events;
         }
 
         /// <summary>

@@ -227,7 +227,7 @@ namespace OCFResultAdapter.Adapters
 
         public IList<WinEvent135> ConverttoWinEvent(IISReport report)
         {
-            var writelistEV = new List<WinEvent135>() { };
+            var events = new List<WinEvent135>() { };
 
             // An empty D with Res "0" becomes a single pass event under code 998; any other Res
             // gives an empty list.
@@ -237,10 +237,10 @@ namespace OCFResultAdapter.Adapters
                 if (report.Res == "0")
                 {
                     _code = 998;
-                    writelistEV.Add(new WinEvent135(report, GetCdxReturnCode(), string.Empty, "Pass", _logger));
+                    events.Add(new WinEvent135(report, GetCdxReturnCode(), string.Empty, "Pass", _logger));
                 }
 
-                return writelistEV;
+                return events;
             }
 
             var parsedReport = new Dictionary<string, string>();
@@ -279,7 +279,7 @@ namespace OCFResultAdapter.Adapters
 
                     _code = 999;
 
-                    writelistEV.Add(new WinEvent135(report, GetCdxReturnCode(), guid.ToString() + "_WNDF", "Fail", _logger));
+                    events.Add(new WinEvent135(report, GetCdxReturnCode(), guid.ToString() + "_WNDF", "Fail", _logger));
                 }
                 else
                 {
@@ -295,13 +295,13 @@ namespace OCFResultAdapter.Adapters
                         // an empty code.
                         _code = 0;
                     }
-                    writelistEV.Add(new WinEvent135(report, GetCdxReturnCode(), string.Empty, "Fail" , _logger));
+                    events.Add(new WinEvent135(report, GetCdxReturnCode(), string.Empty, "Fail" , _logger));
                 }
             }
 
-            _logger.Information($"Number of events created: {writelistEV.Count}");
+            _logger.Information($"Number of events created: {events.Count}");
 
-            return writelistEV;
+            return events;
         }
 
         /// <summary>

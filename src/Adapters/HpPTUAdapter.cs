@@ -146,12 +146,12 @@ namespace OCFResultAdapter.Adapters
                     && report.P.Length > 0)
                 {
                     // P is split on ';' only; each item is then split on ':' inside the loop.
-                    string[] pdictionary = report.P.Split(';');
+                    string[] pItems = report.P.Split(';');
 
 
-                    foreach (var p in pdictionary)
+                    foreach (var p in pItems)
                     {
-                        _logger.Debug("Dictionary of P values {PDictionary}", pdictionary);
+                        _logger.Debug("Dictionary of P values {PDictionary}", pItems);
                         // The item is kept whole, lower-cased like the name checks below, in _code
                         // before the loop body runs, because GetCdxReturnCode reads it from that
                         // field rather than taking a parameter.
@@ -175,7 +175,7 @@ namespace OCFResultAdapter.Adapters
                                 _p6code = _p6code.Substring(0, _p6code.Length - 1);
                                 //See above note about WLAN pass codes.
                                 //Determine if the pre-mapping codes should be "Pass" or "Fail"
-                                string Result = "Fail";
+                                string result = "Fail";
                                 // A p6 code that is not in the table produces no event at all,
                                 // rather than a fallback code.
                                 if (HPPTUP6CodetoCDXCode.ContainsKey(_p6code))
@@ -187,7 +187,7 @@ namespace OCFResultAdapter.Adapters
                                         case "EA3":
                                         case "EB3":
                                         case "EC3":
-                                            Result = "Pass";
+                                            result = "Pass";
                                             break;
                                         //Otherwise, it failed
                                         default:
@@ -195,7 +195,7 @@ namespace OCFResultAdapter.Adapters
                                     }
                                     // GetCdxReturnP6Code reads _p6code, so that field must be set
                                     // before this line.
-                                    events.Add(new WinEvent135(report, GetCdxReturnP6Code(), string.Empty, Result, _logger));
+                                    events.Add(new WinEvent135(report, GetCdxReturnP6Code(), string.Empty, result, _logger));
                                 }
                             }
                             else
