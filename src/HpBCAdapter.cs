@@ -2,7 +2,6 @@ using OCFResultAdapter.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Collections;
 using Serilog;
 using Serilog.Events;
 

@@ -141,7 +141,7 @@ namespace OCFResultAdapter
                 // Every entry uses event id 135 and category 1 at Information level, regardless of
                 // whether the result passed or failed.
                 logEntry.WriteEntry(SerializePayload(),
-                    EventLogEntryType.Information, 135, (short)1);
+                    EventLogEntryType.Information, 135, 1);
 
                 return true;
             }
@@ -167,7 +167,7 @@ namespace OCFResultAdapter
                 agentVersion = Assembly.GetExecutingAssembly().GetName().Version;
             } catch (Exception)
             {
-                _logger.Error($"Error getting assembly verson information.");
+                _logger.Error("Error getting assembly verson information.");
             }
 
             // Each field is written as one "Name = value" line, in a fixed order. Fields with no
@@ -176,7 +176,7 @@ namespace OCFResultAdapter
             // ".exe" is appended to the reported app name as given, whatever case it arrives in.
             builder.AppendLine($"Application = {_application}.exe");
             builder.AppendLine($"Version = {_version}");
-            builder.AppendLine($"PackageVersion = {_version?.ToString()}-{agentVersion.ToString()}");
+            builder.AppendLine($"PackageVersion = {_version}-{agentVersion}");
             builder.AppendLine($"SessionID = {_sessionID}");
             builder.AppendLine($"Family = ");
             builder.AppendLine($"Vendor = ");

@@ -95,7 +95,7 @@ namespace OCFResultAdapter.Adapters
                             string[] parts = kp.Split(':');
                             // Any outcome other than "0" counts as a pass, so "p3:2" is reported
                             // as a pass while it maps to the fallback code.
-                            bool result = parts[1].Equals("0") ? false : true;
+                            bool result = !parts[1].Equals("0");
                             // A pair with no colon throws on parts[1] and ends the loop, so the
                             // caller gets only the events built before it.
                             events.Add(new WinEvent135(report, GetCdxReturnCode(), string.Empty, result ? "Pass" : "Fail", _logger));
@@ -106,7 +106,7 @@ namespace OCFResultAdapter.Adapters
             catch (Exception)
             {
                 _logger.Error("Malformed P value string in IISReport: {PValue}", report.P);
-                return events; ;
+                return events;
             }
             return events;
         }

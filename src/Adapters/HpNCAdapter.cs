@@ -227,7 +227,7 @@ namespace OCFResultAdapter.Adapters
 
         public IList<WinEvent135> ConverttoWinEvent(IISReport report)
         {
-            var events = new List<WinEvent135>() { };
+            var events = new List<WinEvent135>();
 
             // An empty D with Res "0" becomes a single pass event under code 998; any other Res
             // gives an empty list.
@@ -243,12 +243,11 @@ namespace OCFResultAdapter.Adapters
                 return events;
             }
 
-            var parsedReport = new Dictionary<string, string>();
             var PReport = new Dictionary<string, string>();
 
             // Each "key:value" item becomes one entry; a repeated key throws, and so does an item
             // without a colon.
-            parsedReport = report.D.Split(';')
+            var parsedReport = report.D.Split(';')
                                 .Select(x => x.Split(':'))
                                 .ToDictionary(y => y[0], y => y[1]);
 

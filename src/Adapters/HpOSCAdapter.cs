@@ -7,7 +7,6 @@ namespace OCFResultAdapter.Adapters
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
-    using System.Resources;
 
     /// <summary>
     /// This class holds the implementation of the mapping between the HpOSCheck to CDXEvent.
