@@ -31,17 +31,13 @@ namespace OCFResultAdapter
         public string D { get { return d; } }
         public Guid SessionId { get { return _sessionId; } }
         public DateTime Dt { get { return dt; } }
-        /// <summary>
-        /// Reads _p, which TryParse fills; the field p above is never assigned.
-        /// </summary>
-        public string P { get { return _p; } }
+        public string P { get { return p; } }
         public string Res { get { return res; } }
         #endregion
 
         #region PRIVATE PROPERTIES
         private Dictionary<string, string> InputDictionary = new Dictionary<string, string>();
         private readonly ILogger _logger;
-        private string _p = string.Empty;
         #endregion
 
         /// <summary>
@@ -105,7 +101,7 @@ namespace OCFResultAdapter
                 // silently skipped when invalid.
                 if (InputDictionary.ContainsKey("dt")) dt = DateTime.Parse(InputDictionary["dt"]);
                 if (InputDictionary.ContainsKey("sessionid") && Guid.TryParse(InputDictionary["sessionid"], out var sessionId)) _sessionId = sessionId;
-                if (InputDictionary.ContainsKey("p")) _p = InputDictionary["p"];
+                if (InputDictionary.ContainsKey("p")) p = InputDictionary["p"];
                 if (InputDictionary.ContainsKey("res")) res = InputDictionary["res"];
 
                 _logger.Debug("Parsed Report: {@IISReport}", this);
