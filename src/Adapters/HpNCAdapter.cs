@@ -243,11 +243,11 @@ namespace OCFResultAdapter.Adapters
                 return events;
             }
 
-            var PReport = new Dictionary<string, string>();
+            var pValues = new Dictionary<string, string>();
 
             // Each "key:value" item becomes one entry; a repeated key throws, and so does an item
             // without a colon.
-            var parsedReport = report.D.Split(';')
+            var dItems = report.D.Split(';')
                                 .Select(x => x.Split(':'))
                                 .ToDictionary(y => y[0], y => y[1]);
 
@@ -258,12 +258,12 @@ namespace OCFResultAdapter.Adapters
                 // Each P entry is keyed by the first 12 characters of its value, so a D value of
                 // exactly 12 characters can find its full P value here; a value shorter than 12
                 // characters throws.
-                PReport = report.P.Split(';')
+                pValues = report.P.Split(';')
                                   .Select(x => x.Split(':'))
                                   .ToDictionary(y => y[1].Substring(0, 12), y => y[1]);
             }
 
-            foreach (var kv in parsedReport)
+            foreach (var kv in dItems)
             {
 
                 // A 12-character value is read as a reference into P, not as a hex code; if P has
@@ -272,7 +272,7 @@ namespace OCFResultAdapter.Adapters
                 {
                     // When the P value does not parse, guid stays Guid.Empty and the event is
                     // still written.
-                    Guid.TryParse(PReport[kv.Value], out var guid);
+                    Guid.TryParse(pValues[kv.Value], out var guid);
 
                     _logger.Debug($"Guid {guid} found in D field");
 
