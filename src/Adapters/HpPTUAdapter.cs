@@ -21,8 +21,8 @@ namespace OCFResultAdapter.Adapters
         private string _code = "";
         private string _p6code = "";
         /// <summary>
-        /// Keys are the raw "pN:v" items taken from P, and only the values 0 and 1 are mapped.
-        /// Items p5, p0 and p6 are never looked up here.
+        /// Keys are the lower-cased "pN:v" items taken from P, and only the values 0 and 1 are
+        /// mapped. Items p5, p0 and p6 are never looked up here.
         /// </summary>
         private Dictionary<string, string> HPPTUCodetoCDXCode = new Dictionary<string, string>
         {
